@@ -85,8 +85,9 @@ namespace BadaLib.Tests
             Assert.Equal(0, Bada.DownloadFile(_lsUrl + "manca.txt", Path.Combine(_lsCartella, "manca.txt"), _lsCartella));
             Assert.Equal(0, Bada.DownloadContentString(_lsUrl + "manca.txt", ref lsTesto, _lsCartella));
             Assert.Equal("", lsTesto);
-            Assert.Contains("ERRORE DownloadFile: ", Log());
-            Assert.Contains("ERRORE DownloadContentString: ", Log());
+            string lsLog = Log();
+            Assert.Contains("ERRORE DownloadFile: ", lsLog);
+            Assert.Contains("ERRORE DownloadContentString: ", lsLog);
 
             // senza logPath non scrive log
             Assert.Equal(0, Bada.DownloadContentString(_lsUrl + "manca.txt", ref lsTesto, ""));
