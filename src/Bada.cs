@@ -40,13 +40,12 @@ namespace BadaLib
                     File.WriteAllBytes(pathFile, loData);
                 }
 
-                // se il file esiste ritorna esito positivo
-                if (File.Exists(pathFile))
+                // se il file è stato scritto ed esiste ritorna esito positivo
+                if (loData != null && loData.Length > 0 && File.Exists(pathFile))
                 {
                     iEsito = 1;
+                    Logga(String.Format("DownloadFile : File scaricato in {0}", pathFile));
                 }
-
-                Logga(String.Format("DownloadFile : File scaricato in {0}", pathFile));
             }
             catch (Exception ex)
             {
@@ -126,8 +125,8 @@ namespace BadaLib
         {
             try
             {
-                // serve per i protocolli SSL/TLS
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                // serve per il protocollo TLS 1.2
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             }
             catch (Exception ex)
             {

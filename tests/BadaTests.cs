@@ -74,6 +74,7 @@ namespace BadaLib.Tests
 
             Assert.Equal(1, Bada.DownloadContentString(_lsUrl + "testo.txt", ref lsTesto, _lsCartella));
             Assert.Equal(TESTO, lsTesto);
+            Assert.Equal(SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol);
         }
 
         [Fact]
