@@ -38,13 +38,13 @@ namespace BadaLib
                 {
                     File.Delete(pathFile);
                     File.WriteAllBytes(pathFile, loData);
-                }
 
-                // se il file è stato scritto ed esiste ritorna esito positivo
-                if (loData != null && loData.Length > 0 && File.Exists(pathFile))
-                {
-                    iEsito = 1;
-                    Logga(String.Format("DownloadFile : File scaricato in {0}", pathFile));
+                    // se il file esiste ritorna esito positivo
+                    if (File.Exists(pathFile))
+                    {
+                        iEsito = 1;
+                        Logga(String.Format("DownloadFile : File scaricato in {0}", pathFile));
+                    }
                 }
             }
             catch (Exception ex)
